@@ -75,7 +75,6 @@ public sealed class GlassManager : MonoBehaviour
         _lastGenerateFrame = Time.frameCount;
         ClearPatches();
         _hasPlacements = false;
-        _pendingPlacementData = null;
         _placements.Clear();
         _levelIndex = index;
         _levelReady = true;
@@ -257,6 +256,7 @@ public sealed class GlassManager : MonoBehaviour
             _nextLevelCheck = Time.time + 2f;
             if (GlassReflection.GetLevelIndex() != _levelIndex)
             {
+                _levelIndex = GlassReflection.GetLevelIndex();
                 _levelReady = false;
                 _hasPlacements = false;
             }
