@@ -1,6 +1,8 @@
 // Stand-in for Photon (Photon.Pun, Photon.Realtime, ExitGames.Client.Photon) and REPOLib's networked
 // events. Outside a room the local player is the master: RaiseAll and RaiseMasterClient reach the
-// local handlers and RaiseOthers reaches nobody.
+// local handlers and RaiseOthers reaches nobody. The room and the other players are not rebuilt: in a
+// room, what goes to the others is kept in NetworkedEvent.Sent, and NetworkedEvent.Receive takes an
+// event from another actor.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -60,10 +62,25 @@ namespace Photon.Pun
 {
     public static class PhotonNetwork
     {
-        public static bool InRoom { get; private set; }
+        private static Player? _master;
+
+        public static bool InRoom => _master != null;
         public static Player LocalPlayer { get; private set; } = new(1);
-        public static Player? MasterClient => InRoom ? null : LocalPlayer;
-        public static bool IsMasterClient => MasterClient == LocalPlayer;
+        public static Player? MasterClient => _master ?? LocalPlayer;
+        public static bool IsMasterClient => MasterClient!.ActorNumber == LocalPlayer.ActorNumber;
+
+        /// <summary>Stand-in only: the local player is in a room as that actor, with that master.</summary>
+        public static void JoinRoom(int localActor, int masterActor)
+        {
+            LocalPlayer = new Player(localActor);
+            _master = new Player(masterActor);
+        }
+
+        public static void LeaveRoom()
+        {
+            LocalPlayer = new Player(1);
+            _master = null;
+        }
     }
 
     public class PhotonView : UnityEngine.MonoBehaviour
@@ -83,20 +100,34 @@ namespace REPOLib.Modules
 
     public sealed class NetworkedEvent
     {
+        /// <summary>Stand-in only: what the local player sent to the others, in order.</summary>
+        public static readonly List<(string Name, object Content, ReceiverGroup Receivers, bool Reliable)> Sent = new();
+
+        private static readonly Dictionary<string, NetworkedEvent> Registered = new();
         private readonly Action<EventData> _handler;
 
         public NetworkedEvent(string name, Action<EventData> eventAction)
         {
             Name = name;
             _handler = eventAction;
+            Registered[name] = this;
         }
 
         public string Name { get; }
 
+        /// <summary>Stand-in only: the event of that name arrives from another actor.</summary>
+        public static void Receive(string name, object content, int senderActor) =>
+            Registered[name]._handler(new EventData { CustomData = content, Sender = senderActor });
+
         public void RaiseEvent(object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendingOptions)
         {
-            var toLocal = raiseEventOptions.Receivers == ReceiverGroup.All ||
-                          raiseEventOptions.Receivers == ReceiverGroup.MasterClient && PhotonNetwork.IsMasterClient;
+            var receivers = raiseEventOptions.Receivers;
+            var toLocal = receivers == ReceiverGroup.All ||
+                          receivers == ReceiverGroup.MasterClient && PhotonNetwork.IsMasterClient;
+            if (PhotonNetwork.InRoom && (receivers != ReceiverGroup.MasterClient || !PhotonNetwork.IsMasterClient))
+            {
+                Sent.Add((Name, eventContent, receivers, sendingOptions.Reliability));
+            }
             if (toLocal)
             {
                 _handler(new EventData { CustomData = eventContent, Sender = PhotonNetwork.LocalPlayer.ActorNumber });

@@ -46,14 +46,13 @@ public class ValuableObject : MonoBehaviour
 {
 }
 
+/// <summary>instance is the local player's avatar; the others' avatars have their actors' PhotonViews.</summary>
 public class PlayerAvatar : MonoBehaviour
 {
     public static PlayerAvatar? instance;
     public bool isCrouching;
     public bool isSprinting;
     public bool isGrounded = true;
-
-    private void Awake() => instance = this;
 }
 
 public class EnemyDirector : MonoBehaviour

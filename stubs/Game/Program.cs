@@ -2,9 +2,14 @@
 // to a GameObject; as the game does, it builds run levels of N rooms in a row, and the shop, and calls
 // LevelGenerator.GenerateDone; as a player does, it walks the local player over the glass. It prints
 // what the game sees: the patches, each crunch an AudioSource starts and each investigate point.
+// With --client it joins a room as actor 2 and plays the master, actor 1: it answers the plug-in's
+// requests with a patch at each room's centre, prints what the plug-in sends to the others, and
+// sends one crunch of its own.
 using System;
 using System.Linq;
+using ExitGames.Client.Photon;
 using Photon.Pun;
+using REPOLib.Modules;
 using SharpGlass;
 using UnityEngine;
 using UnityEngine.AI;
@@ -14,8 +19,12 @@ public static class Host
     public const float Step = .02f;
     public const float RoomSize = 10f;
 
+    /// <summary>In a room as a client: the stand-in master answers each request for placements.</summary>
+    public static bool MasterAnswers = true;
+
     private static int _printedSounds;
     private static int _printedInvestigations;
+    private static int _printedSent;
 
     public enum Move
     {
@@ -27,14 +36,25 @@ public static class Host
 
     public static void Main(string[] args)
     {
-        var rooms = args.Length > 0 ? int.Parse(args[0]) : 4;
+        var rooms = args.Length > 0 && args[0] != "--client" ? int.Parse(args[0]) : 4;
+        var client = args.Contains("--client");
         LoadPlugin();
+        if (client)
+        {
+            PhotonNetwork.JoinRoom(2, 1);
+        }
         PlayRunLevel(rooms);
         foreach (var patch in Patches().OrderBy(p => p.Index))
         {
             var move = (Move)(patch.Index % 4);
             Console.WriteLine($"{move} over patch {patch.Index}:");
             Cross(patch, move);
+        }
+        if (client)
+        {
+            Console.WriteLine("master sends Crunch for patch 0:");
+            NetworkedEvent.Receive("SharpGlass Crunch", new Hashtable { { "index", 0 }, { "variant", 1 } }, 1);
+            Frame();
         }
         LoadShop();
         Console.WriteLine($"shop: {Patches().Length} glass patch(es) left");
@@ -48,19 +68,26 @@ public static class Host
         manager.AddComponent<Plugin>();
     }
 
-    public static void PlayRunLevel(int rooms) => PlayLevel(rooms, true);
+    public static void PlayRunLevel(int rooms)
+    {
+        StartLevel(rooms, true);
+        FinishLevel();
+    }
 
-    public static void LoadShop() => PlayLevel(1, false);
+    public static void LoadShop()
+    {
+        StartLevel(1, false);
+        FinishLevel();
+    }
 
     public static GlassPatch[] Patches() => UnityEngine.Object.FindObjectsOfType<GlassPatch>();
 
     /// <summary>
-    /// Loads a level: rooms in a row along x, each a floor with its NavMesh area, a room volume and a
-    /// level point, with doorway points between them; the truck's point in the first room, the
-    /// extraction in the last and a valuable in the middle one. Then generation is done and a second
-    /// passes.
+    /// Loads a level and generates it for 2.5 s: rooms in a row along x, each a floor with its NavMesh
+    /// area, a room volume and a level point, with doorway points between them; the truck's point in
+    /// the first room, the extraction in the last and a valuable in the middle one.
     /// </summary>
-    private static void PlayLevel(int rooms, bool run)
+    public static void StartLevel(int rooms, bool run)
     {
         EngineLoop.LoadScene();
         if (RunManager.instance == null)
@@ -94,10 +121,14 @@ public static class Host
             .gameObject.AddComponent<BoxCollider>().size = Vector3.one * .5f;
         Add<EnemyDirector>("EnemyDirector", Vector3.zero);
         _printedInvestigations = 0;
-        Add<PlayerAvatar>("Player", Vector3.zero).gameObject.AddComponent<PhotonView>().OwnerActorNr =
-            PhotonNetwork.LocalPlayer.ActorNumber;
-
         Console.WriteLine($"{(run ? "run level" : "shop")} {RunManager.instance.levelsCompleted}: {rooms} room(s)");
+        Wait(2.5f);
+    }
+
+    /// <summary>Places the local player at the truck, ends generation and lets a second pass.</summary>
+    public static void FinishLevel()
+    {
+        PlayerAvatar.instance = AddPlayer(PhotonNetwork.LocalPlayer.ActorNumber, Vector3.zero);
         Add<LevelGenerator>("LevelGenerator", Vector3.zero).GenerateDone();
         Wait(1f);
         foreach (var patch in Patches().OrderBy(p => p.Index))
@@ -128,6 +159,19 @@ public static class Host
         player.isCrouching = player.isSprinting = false;
         Wait(1f);
     }
+
+    public static PlayerAvatar AddPlayer(int actor, Vector3 position)
+    {
+        var player = Add<PlayerAvatar>($"Player {actor}", position);
+        player.gameObject.AddComponent<PhotonView>().OwnerActorNr = actor;
+        return player;
+    }
+
+    /// <summary>The stand-in master's layout: a patch of radius 1 at each room's centre, nine floats each.</summary>
+    public static float[] MasterLayout() => UnityEngine.Object.FindObjectsOfType<RoomVolume>()
+        .OrderBy(room => room.transform.position.x)
+        .SelectMany((room, i) => new[] { room.transform.position.x, 0f, room.transform.position.z, 0f, 1f, 0f, 1f, i % 3, 0f })
+        .ToArray();
 
     public static void Walk(Vector3 to, float speed)
     {
@@ -164,7 +208,10 @@ public static class Host
         }
     }
 
-    /// <summary>One frame, then what the frame made heard: crunches, then investigate points.</summary>
+    /// <summary>
+    /// One frame, then what it made heard: crunches, investigate points, and what was sent to the
+    /// others, which the stand-in master answers.
+    /// </summary>
     public static void Frame()
     {
         EngineLoop.Frame(Step);
@@ -173,12 +220,23 @@ public static class Host
             Console.WriteLine($"  crunch {sound.Clip?.name} at {sound.Position}, volume {sound.Volume:0.00}");
         }
         _printedSounds = AudioSource.Played.Count;
-        var investigations = EnemyDirector.instance!.Investigations;
+        var investigations = EnemyDirector.instance != null ? EnemyDirector.instance.Investigations : new();
         foreach (var (position, radius, _) in investigations.Skip(_printedInvestigations))
         {
             Console.WriteLine($"  enemies investigate {position}, radius {radius}");
         }
         _printedInvestigations = investigations.Count;
+        foreach (var (name, content, receivers, reliable) in NetworkedEvent.Sent.Skip(_printedSent).ToList())
+        {
+            var fields = ((Hashtable)content).Select(f => $"{f.Key}={(f.Value is float[] data ? $"{data.Length} floats" : f.Value)}");
+            Console.WriteLine($"  sent {name} to {receivers}{(reliable ? "" : ", unreliable")}: {string.Join(", ", fields)}");
+            if (MasterAnswers && name == "SharpGlass RequestPlacements")
+            {
+                NetworkedEvent.Receive("SharpGlass Placements",
+                    new Hashtable { { "level", RunManager.instance!.levelsCompleted }, { "data", MasterLayout() } }, 1);
+            }
+        }
+        _printedSent = NetworkedEvent.Sent.Count;
     }
 
     private static T Add<T>(string name, Vector3 position) where T : Component
