@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's audio and rendering: nothing is heard or drawn. AudioSource.Played records
-// each Play and Gizmos.Drawn each wire sphere, for the host's part to read; meshes and materials only
-// hold what they are given.
+// each Play and Gizmos.Drawn each wire sphere, for the host's part to read; meshes and materials take
+// what they are given and draw nothing.
 using System;
 using System.Collections.Generic;
 
@@ -94,15 +94,14 @@ namespace UnityEngine
 
     public sealed class Material : Object
     {
-        private readonly Dictionary<string, float> _floats = new();
+        public Material(Shader shader)
+        {
+        }
 
-        public Material(Shader shader) => this.shader = shader;
-
-        public Shader shader { get; }
         public Color color { get; set; }
 
         public bool HasProperty(string name) => true;
-        public void SetFloat(string name, float value) => _floats[name] = value;
+        public void SetFloat(string name, float value) { }
     }
 
     public static class Gizmos
