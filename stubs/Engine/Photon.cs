@@ -122,13 +122,12 @@ namespace REPOLib.Modules
         public void RaiseEvent(object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendingOptions)
         {
             var receivers = raiseEventOptions.Receivers;
-            var toLocal = receivers == ReceiverGroup.All ||
-                          receivers == ReceiverGroup.MasterClient && PhotonNetwork.IsMasterClient;
-            if (PhotonNetwork.InRoom && (receivers != ReceiverGroup.MasterClient || !PhotonNetwork.IsMasterClient))
+            var toLocalMaster = receivers == ReceiverGroup.MasterClient && PhotonNetwork.IsMasterClient;
+            if (PhotonNetwork.InRoom && !toLocalMaster)
             {
                 Sent.Add((Name, eventContent, receivers, sendingOptions.Reliability));
             }
-            if (toLocal)
+            if (receivers == ReceiverGroup.All || toLocalMaster)
             {
                 _handler(new EventData { CustomData = eventContent, Sender = PhotonNetwork.LocalPlayer.ActorNumber });
             }

@@ -36,7 +36,7 @@ public class NetworkTests
     private static List<(string Name, object Content, ReceiverGroup Receivers, bool Reliable)> SentSince(int count, string name) =>
         NetworkedEvent.Sent.Skip(count).Where(sent => sent.Name == "SharpGlass " + name).ToList();
 
-    private static Hashtable Field(object content) => (Hashtable)content;
+    private static Hashtable Table(object content) => (Hashtable)content;
 
     private static Hashtable Placements(float[] data) =>
         new() { { "level", RunManager.instance!.levelsCompleted }, { "data", data } };
@@ -57,7 +57,7 @@ public class NetworkTests
             Assert.All(requests, request =>
             {
                 Assert.Equal((ReceiverGroup.MasterClient, true), (request.Receivers, request.Reliable));
-                Assert.Equal(RunManager.instance!.levelsCompleted, Field(request.Content)["level"]);
+                Assert.Equal(RunManager.instance!.levelsCompleted, Table(request.Content)["level"]);
             });
             Assert.Empty(Host.Patches());
 
@@ -79,7 +79,7 @@ public class NetworkTests
         {
             var sent = NetworkedEvent.Sent.Count;
             masterLog = Loaded.Capture(() => Host.PlayRunLevel(4));
-            data = (float[])Field(SentSince(sent, "Placements").Single().Content)["data"]!;
+            data = (float[])Table(SentSince(sent, "Placements").Single().Content)["data"]!;
         });
 
         InRoom(2, () =>
@@ -142,7 +142,7 @@ public class NetworkTests
             NetworkedEvent.Receive("SharpGlass RequestPlacements", new Hashtable { { "level", level } }, 2);
             var answer = NetworkedEvent.Sent.Skip(sent).Single();
             Assert.Equal(("SharpGlass Placements", ReceiverGroup.All, true), (answer.Name, answer.Receivers, answer.Reliable));
-            Assert.Equal(Host.Patches().Length * 9, ((float[])Field(answer.Content)["data"]!).Length);
+            Assert.Equal(Host.Patches().Length * 9, ((float[])Table(answer.Content)["data"]!).Length);
         });
     }
 
@@ -160,13 +160,13 @@ public class NetworkTests
 
             var crunch = SentSince(sent, "Crunch").First();
             Assert.Equal((ReceiverGroup.Others, false), (crunch.Receivers, crunch.Reliable));
-            Assert.Equal(1, Field(crunch.Content)["index"]);
+            Assert.Equal(1, Table(crunch.Content)["index"]);
             var played = AudioSource.Played[sounds];
             Assert.Equal(patch.transform.position, played.Position);
-            Assert.EndsWith($"_{(int)Field(crunch.Content)["variant"]! + 1}", played.Clip!.name);
+            Assert.EndsWith($"_{(int)Table(crunch.Content)["variant"]! + 1}", played.Clip!.name);
             var noise = SentSince(sent, "Noise").First();
             Assert.Equal((ReceiverGroup.MasterClient, true), (noise.Receivers, noise.Reliable));
-            Assert.Equal((10f, 1), ((float)Field(noise.Content)["x"]!, (int)Field(noise.Content)["action"]!));
+            Assert.Equal((10f, 1), ((float)Table(noise.Content)["x"]!, (int)Table(noise.Content)["action"]!));
             Assert.Empty(EnemyDirector.instance!.Investigations);
         });
     }
