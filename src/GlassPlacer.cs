@@ -58,19 +58,19 @@ namespace SharpGlass
             foreach (Component pathPoint in pathPoints)
             {
                 Vector3 position = pathPoint.transform.position;
-                // True means the point lies within a fixed 3 m of an extraction and is skipped.
-                // The configurable clearance is checked separately in TryValidate.
-                bool clear = false;
+                // A point within a fixed 3 m of an extraction is skipped. The configurable
+                // clearance is checked separately in TryValidate.
+                bool nearExtraction = false;
                 foreach (Vector3 extraction in extractions)
                 {
                     if (Vector3.Distance(extraction, position) < 3f)
                     {
-                        clear = true;
+                        nearExtraction = true;
                         break;
                     }
                 }
 
-                if (clear)
+                if (nearExtraction)
                 {
                     continue;
                 }
