@@ -83,14 +83,13 @@ namespace SharpGlass
                 Vector3 origin = new Vector3(Mathf.Cos(angle) * distance, 0.004f + (float)rng.NextDouble() * .030f,
                     Mathf.Sin(angle) * distance);
                 float shardSize = .035f + (float)rng.NextDouble() * .075f;
-                Vector3 right = origin;
-                Vector3 forward = origin + new Vector3(shardSize, .012f, 0f);
-                Vector3 left = origin + new Vector3(0f, .008f, shardSize);
+                Vector3 rightCorner = origin + new Vector3(shardSize, .012f, 0f);
+                Vector3 forwardCorner = origin + new Vector3(0f, .008f, shardSize);
                 // Shard vertices are never shared, so RecalculateNormals shades each shard flat.
                 int baseIndex = vertices.Count;
-                vertices.Add(right);
-                vertices.Add(forward);
-                vertices.Add(left);
+                vertices.Add(origin);
+                vertices.Add(rightCorner);
+                vertices.Add(forwardCorner);
                 // All shard UVs sit at the centre, so each shard samples a single spot.
                 uvs.Add(new Vector2(.5f, .5f));
                 uvs.Add(new Vector2(.5f, .5f));
